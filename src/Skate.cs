@@ -120,7 +120,7 @@ public class Skate : MonoBehaviour
 		needtoShowTutorial = PlayerPrefs.GetInt("needToShowTutorial", 0) == 0;
 		needtoShowSpecialTutorial = PlayerPrefs.GetInt("needToShowSpecialTutorial", 0) == 0;
 		maxHeigthRecord = PlayerPrefs.GetFloat("maxHeigthRecord", 18);
-		scoreRecord = PlayerPrefs.GetInt("scoreRecord", 0);
+		scoreRecord = PlayerPrefs.GetFloat("scoreRecord", 0);
 		SwipeManager.OnSwipeDetected += OnSwipeDetected;
 		trickComboTextDefaultPos = trickComboText.transform.position;
 		comboPointsTextDefaultPos = comboPointsText.transform.position;
