@@ -23,6 +23,9 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static int? sceneToLoad;
 
+        /// <summary>Every object of the loaded scene, in the order they were made.</summary>
+        public static IReadOnlyList<GameObject> sceneObjects => objects;
+
         /// <summary>The number of the frame being run, or of the last one.</summary>
         public static int frameCount { get; private set; }
 
@@ -95,7 +98,7 @@ namespace UnityEngine
         internal static void AskForScene(int index) => sceneToLoad = index;
 
         /// <summary>Writes one line to standard output, after the frame number.</summary>
-        internal static void Print(string line) => Console.WriteLine(frameCount + " " + line);
+        public static void Print(string line) => Console.WriteLine(frameCount + " " + line);
 
         internal static string Number(float value) => value.ToString(CultureInfo.InvariantCulture);
 

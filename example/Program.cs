@@ -1,0 +1,94 @@
+// The host: it does the engine's part for one game mode. It builds the mode's scene, registered
+// as scene 0, and runs frames from the commands on standard input.
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        if (args.Length != 1 || !Scenes.byMode.ContainsKey(args[0]))
+        {
+            Console.Error.WriteLine("usage: dotnet run --project example -- Player|Skate|SkatePlayer < script");
+            return 2;
+        }
+
+        Start(args[0]);
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            Command(line);
+        }
+
+        return 0;
+    }
+
+    /// <summary>Unloads everything and builds the mode's scene as scene 0.</summary>
+    public static void Start(string mode)
+    {
+        Engine.Reset();
+        Engine.RegisterScene(0, Scenes.byMode[mode]);
+        Engine.LoadScene(0);
+    }
+
+    /// <summary>
+    /// Runs one command: wait N (frames of 1/60 s), down X Y, move X Y, up X Y (the mouse, in
+    /// screen pixels), press NAME (clicks that button) or show. Blank lines and # comments are
+    /// skipped.
+    /// </summary>
+    public static void Command(string line)
+    {
+        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#"))
+        {
+            return;
+        }
+
+        float Number(int index) => float.Parse(words[index], CultureInfo.InvariantCulture);
+        switch (words[0])
+        {
+            case "wait":
+                for (int i = 0; i < Number(1); i++)
+                {
+                    Engine.Frame();
+                }
+                break;
+            case "down":
+                Input.Press(Number(1), Number(2));
+                break;
+            case "move":
+                Input.Move(Number(1), Number(2));
+                break;
+            case "up":
+                Input.Release(Number(1), Number(2));
+                break;
+            case "press":
+                GameObject.Find(words[1]).GetComponent<Button>().onClick.Invoke();
+                break;
+            case "show":
+                Show();
+                break;
+            default:
+                throw new ArgumentException("unknown command: " + line);
+        }
+    }
+
+    /// <summary>Prints each active Text and TextMesh, the player's position and the time scale.</summary>
+    private static void Show()
+    {
+        foreach (GameObject obj in Engine.sceneObjects.Where(o => o.activeInHierarchy))
+        {
+            string text = obj.GetComponent<Text>()?.text ?? obj.GetComponent<TextMesh>()?.text;
+            if (text != null)
+            {
+                Engine.Print(obj.name + ": " + text.Replace("\n", " / "));
+            }
+        }
+
+        Engine.Print("position " + GameObject.Find("Player").transform.position);
+        Engine.Print("timeScale " + Time.timeScale.ToString(CultureInfo.InvariantCulture));
+    }
+}
