@@ -47,7 +47,7 @@ public static class Scenes
         return player;
     }
 
-    /// <summary>The rider on a halfpipe whose feet, LeftBottom and RightBottom, top out at y = 2.</summary>
+    /// <summary>The rider on a halfpipe whose floor and feet, LeftBottom and RightBottom, top out at y = 2.</summary>
     public static Skate Skate()
     {
         Transform ui = Managers();
@@ -77,8 +77,9 @@ public static class Scenes
         skate.specialBar = Obj("SpecialBar", specialFrame.transform, 0, 0, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
         skate.specialBar.fillAmount = 0;
         Tutorial(ui);
-        Box("LeftBottom", null, -2.86f, 1.5f, 1, 1);
-        Box("RightBottom", null, 2.86f, 1.5f, 1, 1);
+        Box("LeftBottom", null, -2.86f, 0, 1, 4);
+        Box("Floor", null, 0, 0, 4.72f, 4);
+        Box("RightBottom", null, 2.86f, 0, 1, 4);
         return skate;
     }
 

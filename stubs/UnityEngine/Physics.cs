@@ -113,13 +113,14 @@ namespace UnityEngine
                 bool frozenX = body.constraints.HasFlag(RigidbodyConstraints2D.FreezePositionX);
                 body.velocity = (body.velocity + new Vector2(0, Gravity * body.gravityScale * dt)) * (1 / (1 + body.drag * dt));
                 Vector3 position = body.transform.position;
-                body.transform.position = new Vector3(frozenX ? position.x : position.x + body.velocity.x * dt, position.y + body.velocity.y * dt, position.z);
+                var moved = new Vector2(frozenX ? 0 : body.velocity.x * dt, body.velocity.y * dt);
+                body.transform.position = position + (Vector3)moved;
                 var touching = new List<Collider2D>();
                 foreach (BoxCollider2D own in colliders.Where(c => Owner(c) == body))
                 {
                     foreach (BoxCollider2D other in statics)
                     {
-                        if (Overlap(body, own, other, !frozenX) && !touching.Contains(other))
+                        if (Overlap(body, own, other, moved, !frozenX) && !touching.Contains(other))
                         {
                             touching.Add(other);
                         }
@@ -130,10 +131,11 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Whether the two boxes touch; a solid overlap pushes the body out along the shorter axis
-        /// and stops its velocity into the surface.
+        /// Whether the two boxes touch; a solid overlap pushes the body out and stops its velocity
+        /// into the surface: back across the side it came through this step, the top or bottom
+        /// first, else along the shorter axis.
         /// </summary>
-        private static bool Overlap(Rigidbody2D body, BoxCollider2D own, BoxCollider2D other, bool canPushX)
+        private static bool Overlap(Rigidbody2D body, BoxCollider2D own, BoxCollider2D other, Vector2 moved, bool canPushX)
         {
             Vector2 distance = own.center - other.center;
             float depthX = own.half.x + other.half.x - Math.Abs(distance.x);
@@ -146,7 +148,9 @@ namespace UnityEngine
             {
                 return true;
             }
-            if (canPushX && depthX < depthY)
+            bool cameAcrossX = depthX <= Math.Abs(moved.x) + Touching;
+            bool cameAcrossY = depthY <= Math.Abs(moved.y) + Touching;
+            if (canPushX && !cameAcrossY && (cameAcrossX || depthX < depthY))
             {
                 float side = Math.Sign(distance.x);
                 body.transform.position += new Vector3(side * depthX, 0, 0);
