@@ -123,7 +123,7 @@ public static class Scenes
         player.levelText = Label("Level", ui).GetComponent<Text>();
         player.sprites = new[] { "Bottom", "Ready", "Jump", "Manual", "Trick", "Grind" }.Select(n => Art("Rider" + n)).ToList();
         player.backgroundSprites = new[] { "City", "Park", "Beach", "Night" }.Select(n => Art(n, 40, 20)).ToList();
-        player.levels = new List<int> { 7, 8, 9 };
+        player.levels = new List<int> { 9, 7, 11 };
         player.levelGoals = new List<int> { 50, 100, 150, 200 };
 
         Transform prefabs = Hidden(Obj("Prefabs", null, 0, 0)).transform;
@@ -131,19 +131,19 @@ public static class Scenes
         {
             Part(prefabs, "Flat", 12, 12),
             Part(prefabs, "RailPart", 12, 12, Box("Rail", null, 0, -4.2f, 8, 1.2f, true)),
-            Part(prefabs, "BoostPart", 12, 12, Box("Boost", null, 0, -5.7f, 4, 2, true)),
+            Part(prefabs, "BoostPart", 12, 12, Box("Boost", null, 0, -5.7f, 2, 2, true)),
             Part(prefabs, "SpikePart", 12, 12, Box("Spike", null, 2, -5.7f, 1, 2, true)),
             Part(prefabs, "GapPart", 12, 5)
         };
         player.partsMinLevel = new List<int> { 1, 1, 1, 2, 2 };
         player.goalPart = Part(prefabs, "GoalPart", 12, 12, Box("Goal", null, 4, -5.7f, 1, 4, true));
         GameObject tutorialLevel = Obj("TutorialLevel1", prefabs, 0, 0);
-        Part(tutorialLevel.transform, "Ground", 36, 36).transform.localPosition = new Vector3(12, 0, 0);
+        Part(tutorialLevel.transform, "Ground", 60, 60).transform.localPosition = new Vector3(20, 0, 0);
         Box("SwipeTutorial", tutorialLevel.transform, 2, -5.7f, 1, 2, true);
-        Box("ManualTutorial", tutorialLevel.transform, 8, -5.7f, 1, 2, true);
-        Box("GrindTutorial", tutorialLevel.transform, 15, -4.2f, 1, 1.2f, true);
-        Box("Rail", tutorialLevel.transform, 20.5f, -4.2f, 10, 1.2f, true);
-        Box("Goal", tutorialLevel.transform, 28, -5.7f, 1, 4, true);
+        Box("ManualTutorial", tutorialLevel.transform, 13, -5.7f, 1, 2, true);
+        Box("GrindTutorial", tutorialLevel.transform, 31, -4.2f, 1, 1.2f, true);
+        Box("Rail", tutorialLevel.transform, 36.5f, -4.2f, 10, 1.2f, true);
+        Box("Goal", tutorialLevel.transform, 45, -5.7f, 1, 4, true);
         player.tutorial = new List<GameObject> { tutorialLevel };
         Tutorial(ui);
         return player;
