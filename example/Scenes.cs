@@ -39,7 +39,7 @@ public static class Scenes
         player.greatPlace = Label("GreatPlace", ui, "Great place to dive");
         player.howToPlay = Label("HowToPlay", ui, "Tap to play");
         player.restartButton = Obj("Restart", ui, 0, 0, typeof(RectTransform), typeof(Button)).GetComponent<Button>();
-        player.gameEndedScreen = EndScreen("GameEnded", ui, "EndHeight", "EndRecord", "EndNewRecord");
+        player.gameEndedScreen = EndScreen("GameEnded", ui, "EndHeight", "EndRecord", "EndNewRecord=New record!");
         player.confetti = Hidden(Obj("Confetti", null, 0, 0, typeof(ParticleSystem)));
         Box("DEEP_BOUNDS", null, 0, -16, 400, 2);
         Box("Drone", null, 15, 15, 2, 1);
@@ -57,8 +57,8 @@ public static class Scenes
         skate.airSprite = Art("RiderAir");
         skate.currentScoreText = Label("Score", ui, "0").GetComponent<Text>();
         skate.currentScoreTextRecord = Label("ScoreRecord", ui, "0").GetComponent<Text>();
-        skate.gameEndedScreen = EndScreen("GameEnded", ui, "EndTitle", "EndScore", "EndRecord", "EndNewRecord",
-            "EndHeightLabel", "EndHeight", "EndSpeedLabel", "EndSpeed", "EndTricks");
+        skate.gameEndedScreen = EndScreen("GameEnded", ui, "EndTitle=Score", "EndScore", "EndRecord", "EndNewRecord=New record!",
+            "EndHeightLabel=Height", "EndHeight", "EndSpeedLabel=Speed", "EndSpeed", "EndTricks");
         skate.confetti = Hidden(Obj("Confetti", null, 0, 0, typeof(ParticleSystem)));
         skate.tapToStart = Label("TapToStart", ui, "Tap to start").GetComponent<Text>();
         skate.altitudeText = Label("Altitude", ui);
@@ -93,17 +93,17 @@ public static class Scenes
         GameObject runner = Rider(-10, 2.5f, "Shadow", "Board", "Body");
         runner.GetComponent<Rigidbody2D>().mass = 50;
         SkatePlayer player = runner.AddComponent<SkatePlayer>();
-        player.gameEndedWin = EndScreen("GameEndedWin", ui, "WinLevel", "WinGoal", "WinScoreLabel", "WinScore",
-            "WinRecordLabel", "WinRecord", "WinNewRecord", "WinTricks");
-        player.gameEndedLost = EndScreen("GameEndedLost", ui, "LostLevel", "LostGoal", "LostScoreLabel", "LostScore",
-            "LostRecordLabel", "LostRecord", "LostNewRecord", "LostTricks");
+        player.gameEndedWin = EndScreen("GameEndedWin", ui, "WinLevel", "WinGoal", "WinScoreLabel=Score", "WinScore",
+            "WinRecordLabel=Record", "WinRecord", "WinNewRecord=New record!", "WinTricks");
+        player.gameEndedLost = EndScreen("GameEndedLost", ui, "LostLevel", "LostGoal", "LostScoreLabel=Score", "LostScore",
+            "LostRecordLabel=Record", "LostRecord", "LostNewRecord=New record!", "LostTricks");
         player.confetti = Hidden(Obj("Confetti", null, 0, 0, typeof(ParticleSystem)));
         player.animator = runner.GetComponent<Animator>();
         player.trickTextMesh = TrickTextMesh();
         player.trickComboText = Label("TrickCombo", ui);
         player.comboPointsText = Label("ComboPoints", ui);
         player.gameStart = Label("GameStart", ui, "Tap to start");
-        player.startGoal = Label("StartGoal", ui).GetComponent<Text>();
+        player.startGoal = Label("StartGoal", player.gameStart.transform).GetComponent<Text>();
         player.grindParticles = Hidden(Obj("GrindParticles", null, 0, 0, typeof(ParticleSystem))).GetComponent<ParticleSystem>();
         player.background = Obj("Background", null, 0, 5, typeof(SpriteRenderer));
         player.buildings = Obj("Buildings", null, 0, 3, typeof(SpriteRenderer));
@@ -136,14 +136,14 @@ public static class Scenes
             Part(prefabs, "GapPart", 12, 5)
         };
         player.partsMinLevel = new List<int> { 1, 1, 1, 2, 2 };
-        player.goalPart = Part(prefabs, "GoalPart", 12, 12, Box("Goal", null, 4, -5.7f, 1, 4, true));
+        player.goalPart = Part(prefabs, "GoalPart", 12, 12, Box("Goal", null, 4, -5.7f, 1, 12, true));
         GameObject tutorialLevel = Obj("TutorialLevel1", prefabs, 0, 0);
         Part(tutorialLevel.transform, "Ground", 60, 60).transform.localPosition = new Vector3(20, 0, 0);
         Box("SwipeTutorial", tutorialLevel.transform, 2, -5.7f, 1, 2, true);
         Box("ManualTutorial", tutorialLevel.transform, 13, -5.7f, 1, 2, true);
         Box("GrindTutorial", tutorialLevel.transform, 31, -4.2f, 1, 1.2f, true);
         Box("Rail", tutorialLevel.transform, 36.5f, -4.2f, 10, 1.2f, true);
-        Box("Goal", tutorialLevel.transform, 45, -5.7f, 1, 4, true);
+        Box("Goal", tutorialLevel.transform, 45, -5.7f, 1, 12, true);
         player.tutorial = new List<GameObject> { tutorialLevel };
         Tutorial(ui);
         return player;
@@ -202,14 +202,17 @@ public static class Scenes
         return hint;
     }
 
-    /// <summary>Hidden; child 0 is the Image that fades in, then the Texts in the order given.</summary>
+    /// <summary>
+    /// Hidden; child 0 is the Image that fades in, then the Texts in the order given, each "name"
+    /// or "name=its fixed text".
+    /// </summary>
     private static GameObject EndScreen(string name, Transform ui, params string[] texts)
     {
         GameObject screen = Hidden(Obj(name, ui, 0, 0, typeof(RectTransform)));
         Obj(name + "Fade", screen.transform, 0, 0, typeof(RectTransform), typeof(Image));
-        foreach (string text in texts)
+        foreach (string[] text in texts.Select(t => t.Split('=')))
         {
-            Label(text, screen.transform);
+            Label(text[0], screen.transform, text.Length > 1 ? text[1] : "");
         }
 
         return screen;

@@ -25,7 +25,7 @@ public abstract class GameTest : IDisposable
         typeof(SwipeManager).GetField("OnSwipeDetected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
     }
 
-    public void Dispose() { Console.SetOut(console); File.WriteAllText("/tmp/" + GetType().Name + ".log", output.ToString()); }
+    public void Dispose() => Console.SetOut(console);
 
     /// <summary>What the stand-ins printed, without the frame numbers.</summary>
     protected string[] Printed => Regex.Split(output.ToString().Trim(), "\r?\n").Select(l => l.Substring(l.IndexOf(' ') + 1)).ToArray();
