@@ -51,9 +51,12 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void HittingADroneGivesTheDestructionBonus()
+    public void HittingADroneGivesTheDestructionBonusAndTheDeepBoundsDoNot()
     {
         Start("Player");
+        RunUntil(() => Player.position.y < -14.5f);
+        Run(10);
+        Assert.Equal(0, Count("sound HitDrone 1.00"));
         RunUntil(() => Count("sound HitDrone 1.00") == 1);
         Run(1);
         Assert.Equal("Destruction x1", Text("DestructionText"));

@@ -197,6 +197,7 @@ public class SkatePlayerTests : GameTest
         RunUntil(() => Count("sound LevelLost 1.00") == 1);
         Assert.Equal(1, Count("event Level Lost: Points"));
         Assert.Equal(1, PlayerPrefs.GetInt("currentLevel"));
+        Assert.Equal(80, PlayerPrefs.GetFloat("scoreRecord"));
         Run(60);
         Assert.Equal("Level 2 Failed", Text("LevelFailed"));
         Assert.True(Shown("LevelFailed"));
@@ -248,5 +249,17 @@ public class SkatePlayerTests : GameTest
         Run(1);
         Assert.Equal(0, Time.timeScale);
         Assert.True(Shown("SecondJump"));
+    }
+
+    [Fact]
+    public void PastTheListTheGoalGrowsWithTheLevelAndTheFourthBackgroundHidesTheBuildings()
+    {
+        StartCourse(level: 4);
+        Assert.Equal("Goal: 3200", Text("LevelGoal"));
+        Assert.Equal("Night", Find("Background").GetComponent<SpriteRenderer>().sprite.name);
+        Assert.False(Shown("Buildings"));
+        StartCourse(level: 3);
+        Assert.Equal("Goal: 150", Text("LevelGoal"));
+        Assert.True(Shown("Buildings"));
     }
 }

@@ -224,4 +224,33 @@ public class SkateTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("needToShowTutorial"));
         Assert.Equal(1, Count("event CompletedTutorial ContentID=BasicTutorial Success=True"));
     }
+
+    [Fact]
+    public void NoTrickComesOfADragTooShortOfASwipeOrOfASwipeWhileRollingOrOfASpecialNotCharged()
+    {
+        Launch();
+        Swipe(30, 0);
+        Down();
+        Run(1);
+        Program.Command("move 650 500");
+        Run(1);
+        Up();
+        Run(1);
+        Assert.Equal(0, Count("sound Special 1.00"));
+        Land();
+        Swipe(200, 0);
+        Assert.Equal(0, Count("sound Woosh 1.00"));
+    }
+
+    [Fact]
+    public void ATapWhileATrickRunsDoesNotArmTheLanding()
+    {
+        Launch();
+        Kickflip();
+        Tap();
+        RunUntil(() => Player.position.y <= Floor);
+        Run(1);
+        Assert.Equal(1, Count("haptic Failure"));
+        Assert.Equal(0, Count("sound PerfectLanding 1.00") + Count("sound RegularLanding 1.00"));
+    }
 }
