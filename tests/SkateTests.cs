@@ -243,10 +243,11 @@ public class SkateTests : GameTest
     }
 
     [Fact]
-    public void ATapWhileATrickRunsDoesNotArmTheLanding()
+    public void TouchingDownWhileATrickRunsEndsTheRunDespiteATap()
     {
         Launch();
-        Kickflip();
+        RunUntil(() => Falling && Player.position.y < Floor + 8);
+        Swipe(0, 200);
         Tap();
         RunUntil(() => Player.position.y <= Floor);
         Run(1);
