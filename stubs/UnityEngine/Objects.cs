@@ -239,8 +239,6 @@ namespace UnityEngine
             return new Vector3(Unscale(turned.x, localScale.x), Unscale(turned.y, localScale.y), turned.z);
         }
 
-        internal override Component Clone() => throw new InvalidOperationException("a transform is copied with its object");
-
         private static float Unscale(float value, float scale) => scale == 0 ? 0 : value / scale;
 
         private static Vector3 Turn(Vector3 v, float degrees)

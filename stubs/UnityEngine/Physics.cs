@@ -144,7 +144,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            if (own.isTrigger || other.isTrigger || depthX <= 0 || depthY <= 0)
+            if (other.isTrigger || depthX <= 0 || depthY <= 0)
             {
                 return true;
             }
