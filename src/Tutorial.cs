@@ -102,14 +102,13 @@ public class Tutorial : MonoBehaviour
             }
          }
 
-        // These checks run every frame, so the swipe flag stays set and a later third or fourth
-        // hint would close on its first frame.
         if ((swiped && thirdJump.activeInHierarchy))
         {
             Time.timeScale = 1f;
             onTutorialDismissed();
             instance.fade.SetActive(false);
             thirdJump.SetActive(false);
+            swiped = false;
         }
 
         if (swiped && forthJump.activeInHierarchy)

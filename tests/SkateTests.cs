@@ -218,6 +218,15 @@ public class SkateTests : GameTest
         NextLaunch();
         Land();
         NextLaunch();
+        RunUntil(() => Time.timeScale == 0);
+        Run(30);
+        Assert.Equal(0, Time.timeScale);
+        Assert.True(Shown("FourthJump"));
+        Swipe(-200, 0);
+        Run(1);
+        Assert.Equal(1, Time.timeScale);
+        Assert.False(Shown("FourthJump"));
+        Assert.Equal("Pop Shove-it", Text("TrickCombo"));
         Assert.Equal(0, PlayerPrefs.GetInt("needToShowTutorial"));
         Land();
         Run(2);
