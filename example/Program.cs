@@ -1,8 +1,10 @@
 // The host: it does the engine's part for one game mode. It builds the mode's scene, registered
-// as scene 0, and runs frames from the commands on standard input.
+// as scene 0, with the name=value words that follow the mode as its script's inspector values, and
+// runs frames from the commands on standard input.
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,13 +12,13 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        if (args.Length != 1 || !Scenes.byMode.ContainsKey(args[0]))
+        if (args.Length == 0 || !Scenes.byMode.ContainsKey(args[0]) || args.Skip(1).Any(a => !a.Contains('=')))
         {
-            Console.Error.WriteLine("usage: dotnet run --project example -- Player|Skate|SkatePlayer < script");
+            Console.Error.WriteLine("usage: dotnet run --project example -- Player|Skate|SkatePlayer [field=value ...] < script");
             return 2;
         }
 
-        Start(args[0]);
+        Start(args[0], args.Skip(1).ToArray());
         string line;
         while ((line = Console.ReadLine()) != null)
         {
@@ -26,11 +28,22 @@ public static class Program
         return 0;
     }
 
-    /// <summary>Unloads everything and builds the mode's scene as scene 0.</summary>
-    public static void Start(string mode)
+    /// <summary>
+    /// Unloads everything and builds the mode's scene as scene 0. Each build, a reload's too, sets
+    /// the public fields that the name=value settings name on the mode's script.
+    /// </summary>
+    public static void Start(string mode, params string[] settings)
     {
         Engine.Reset();
-        Engine.RegisterScene(0, Scenes.byMode[mode]);
+        Engine.RegisterScene(0, () =>
+        {
+            MonoBehaviour script = Scenes.byMode[mode]();
+            foreach (string[] setting in settings.Select(s => s.Split('=', 2)))
+            {
+                FieldInfo field = script.GetType().GetField(setting[0]) ?? throw new ArgumentException("unknown field: " + setting[0]);
+                field.SetValue(script, Convert.ChangeType(setting[1], field.FieldType, CultureInfo.InvariantCulture));
+            }
+        });
         Engine.LoadScene(0);
     }
 

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 public static class Scenes
 {
-    public static readonly Dictionary<string, Action> byMode = new Dictionary<string, Action>
+    public static readonly Dictionary<string, Func<MonoBehaviour>> byMode = new Dictionary<string, Func<MonoBehaviour>>
     {
         { "Player", () => Player() },
         { "Skate", () => Skate() },

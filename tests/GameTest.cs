@@ -34,7 +34,7 @@ public abstract class GameTest : IDisposable
 
     protected int CountStarting(string start) => Printed.Count(l => l.StartsWith(start));
 
-    protected static void Start(string mode) => Program.Start(mode);
+    protected static void Start(string mode, params string[] settings) => Program.Start(mode, settings);
 
     protected static void Run(int frames) => Program.Command("wait " + frames);
 

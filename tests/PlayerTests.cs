@@ -36,8 +36,7 @@ public class PlayerTests : GameTest
     [Fact]
     public void SpinsInTheAirCountAsBackflipsOnLanding()
     {
-        Start("Player");
-        GameObject.Find("Player").GetComponent<Player>().autoWater = false;
+        Start("Player", "autoWater=false");
         Leap();
         Down();
         RunUntil(() => Count("sound Backflip 1.10") == 1);
@@ -100,10 +99,7 @@ public class PlayerTests : GameTest
     [Fact]
     public void WithoutAutoSpinTheGameWaitsForTheFirstClick()
     {
-        Start("Player");
-        Player player = GameObject.Find("Player").GetComponent<Player>();
-        player.autoSpin = false;
-        player.autoWater = false;
+        Start("Player", "autoSpin=false", "autoWater=false");
         Run(30);
         Assert.Equal(0, Time.timeScale);
         Assert.Equal(8, Player.position.y);
@@ -116,6 +112,6 @@ public class PlayerTests : GameTest
         RunUntil(() => Player.localEulerAngles.z == 80);
         RunUntil(() => Player.position.y > 8);
         RunUntil(() => Player.localEulerAngles.z == 280);
-        Assert.False(player.gameStarted);
+        Assert.False(GameObject.Find("Player").GetComponent<Player>().gameStarted);
     }
 }
