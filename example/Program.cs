@@ -64,7 +64,8 @@ public static class Program
         switch (words[0])
         {
             case "wait":
-                for (int i = 0; i < Number(1); i++)
+                float frames = Number(1);
+                for (int i = 0; i < frames; i++)
                 {
                     Engine.Frame();
                 }
