@@ -668,7 +668,8 @@ public class Skate : MonoBehaviour
 
 	void DoSpecial(int specialType)
 	{
-		if (!isSpecialReady())
+		// Like swipe tricks, no special while rolling or after the run has ended.
+		if (!isSpecialReady() || isInHalf || gameEnded)
 			return;
 		// Specials are refused while a trick's frame window is still running.
 		if (trickDelay >= 0)
@@ -847,14 +848,15 @@ public class Skate : MonoBehaviour
 			SoundMananger.instance.Play("BigClaps", -1);
 
 		}
-		// The combo state is cleared 0.4 s later, after the texts start flying to the score.
+		// The combo state is cleared at once, so a trick right after the next launch opens a new
+		// combo; the texts fly to the score 0.4 s later.
+		trickCombo = string.Empty;
+		trickComboPoints = 0;
+		multiplier = 0;
 		DOVirtual.DelayedCall(0.4f, () =>
 		{
 			OnComboEnded(comboPointsText);
 			OnComboEnded(trickComboText);
-			trickCombo = string.Empty;
-			trickComboPoints = 0;
-			multiplier = 0;
 
 		});
 	}

@@ -1202,7 +1202,8 @@ public class SkatePlayer : MonoBehaviour
 
     /// <summary>
     /// Banks the combo on landing: points times the multiplier. The claps scale with the
-    /// multiplier. The text is cleared after 0.4 s so the total stays readable first.
+    /// multiplier. The texts fly to the score after 0.4 s so the total stays readable first; the
+    /// combo itself is cleared at once, so a trick made in that time opens the next one.
     /// </summary>
     void endCombo()
     {
@@ -1228,13 +1229,13 @@ public class SkatePlayer : MonoBehaviour
         }
 
         multiplier = 0;
+        trickCombo = string.Empty;
+        trickComboPoints = 0;
 
         DOVirtual.DelayedCall(0.4f, () =>
         {
             OnComboEnded(comboPointsText);
             OnComboEnded(trickComboText);
-            trickCombo = string.Empty;
-            trickComboPoints = 0;
         });
     }
 

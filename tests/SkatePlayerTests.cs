@@ -86,6 +86,10 @@ public class SkatePlayerTests : GameTest
         Run(1);
         Assert.Equal("40", Text("Score"));
         Assert.Equal(1, Count("sound MediumClaps 1.00"));
+        Tap();
+        Land();
+        Run(1);
+        Assert.Equal("50", Text("Score"));
     }
 
     [Fact]

@@ -94,10 +94,15 @@ public class SkateTests : GameTest
 
         Land();
         NextLaunch();
-        Kickflip();
+        Land();
+        NextLaunch();
+        Swipe(200, 0);
         Swipe(150, 150);
         Assert.Equal("Kickflip", Text("TrickCombo"));
         Assert.Equal("30", Text("ComboPoints"));
+        Land();
+        Run(1);
+        Assert.Equal("360", Text("Score"));
     }
 
     [Fact]
@@ -161,26 +166,36 @@ public class SkateTests : GameTest
         Assert.Equal(height, Text("MaxAltitudeRecord"));
     }
 
-    [Fact]
-    public void TenLandingPointsChargeTheSpecialThatADragOutAndBackFires()
+    /// <summary>A drag 150 px down and a release back at its start.</summary>
+    private static void DragOutAndBack()
     {
-        PlayerPrefs.SetInt("needToShowTutorial", 1);
-        Launch(hints: true);
-        for (int i = 0; i < 5; i++)
-        {
-            Land();
-            NextLaunch();
-        }
-
-        RunUntil(() => Time.timeScale == 0);
-        Assert.True(Shown("SpecialJump"));
-        Run(30);
         Down();
         Run(1);
         Program.Command("move 500 350");
         Run(1);
         Up();
         Run(1);
+    }
+
+    [Fact]
+    public void TenLandingPointsChargeTheSpecialThatADragOutAndBackFiresInTheAir()
+    {
+        PlayerPrefs.SetInt("needToShowTutorial", 1);
+        Launch(hints: true);
+        for (int i = 0; i < 5; i++)
+        {
+            Land();
+            if (i < 4)
+                NextLaunch();
+        }
+
+        DragOutAndBack();
+        Assert.Equal(1, Count("sound Special 1.00"));
+        NextLaunch();
+        RunUntil(() => Time.timeScale == 0);
+        Assert.True(Shown("SpecialJump"));
+        Run(30);
+        DragOutAndBack();
         Assert.Equal(1, Time.timeScale);
         Assert.False(Shown("SpecialJump"));
         Assert.Equal("Crazy Backflip", Text("TrickCombo"));
