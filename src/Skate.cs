@@ -734,7 +734,7 @@ public class Skate : MonoBehaviour
 			}
 			else
 			{
-				if (needtoShowTutorial && !Tutorial.instance.tutorialEnded && Tutorial.hasShowFirstJump)
+				if (needtoShowTutorial && !Tutorial.instance.tutorialEnded && Tutorial.hasShowFirstJump && !Tutorial.instance.secondTutorialEnded)
 				{
 					Time.timeScale = 0;
 					Tutorial.instance.showLandingTutorial(onLandingTutorialDismissed);

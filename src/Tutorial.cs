@@ -139,7 +139,7 @@ public class Tutorial : MonoBehaviour
 			// replaces it when it gets a non-null one.
 			showFirstJump(onTutorialDismissed: null);
 		}
-		else if(!tutorialEnded)
+		else if(!tutorialEnded && !hasShowSecondJump)
 		{
 			showSecondJump();
 		}

@@ -247,6 +247,21 @@ public class SkateTests : GameTest
         Run(2);
         Assert.Equal(1, PlayerPrefs.GetInt("needToShowTutorial"));
         Assert.Equal(1, Count("event CompletedTutorial ContentID=BasicTutorial Success=True"));
+
+        // A tapped landing after the first hint passes the second over for good.
+        PlayerPrefs.DeleteAll();
+        Launch(hints: true);
+        RunUntil(() => Time.timeScale == 0);
+        Tap();
+        NextLaunch();
+        Land();
+        NextLaunch();
+        RunUntil(() => Shown("ThirdJump"));
+        Swipe(200, 0);
+        RunUntil(() => Player.position.y <= Floor);
+        Run(2);
+        Assert.False(Shown("SecondJump"));
+        Assert.Equal(1, Count("haptic Failure"));
     }
 
     [Fact]
