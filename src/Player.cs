@@ -226,6 +226,12 @@ public class Player : MonoBehaviour
             }
         }
 
+        // After death the body keeps the drift that die gave it, out of the water's and the air's
+        // reach.
+        if (gameEnded)
+        {
+            return;
+        }
 
         if (transform.position.y > waterHeigth)
         {

@@ -382,8 +382,8 @@ public class Skate : MonoBehaviour
 		trickTextMesh.GetComponent<MeshRenderer>().material.DOFade(1, 0.1f).OnComplete(() =>
 		{
 			trickTextMesh.transform.localScale = new Vector2(0.08f, 0.08f);
-			trickTextMesh.GetComponent<MeshRenderer>().material.color = new Color(255, 0, 0, 255);
-			trickTextMesh.GetComponent<MeshRenderer>().material.DOBlendableColor(new Color(0, 255, 0, 255), t.delay - 0.5f).SetEase(Ease.Linear).SetDelay(0.4f).OnComplete(() =>
+			trickTextMesh.GetComponent<MeshRenderer>().material.color = new Color(1, 0, 0, 1);
+			trickTextMesh.GetComponent<MeshRenderer>().material.DOBlendableColor(new Color(0, 1, 0, 1), t.delay - 0.5f).SetEase(Ease.Linear).SetDelay(0.4f).OnComplete(() =>
 			{
 				trickTextMesh.transform.DOScale(new Vector3(0, 0, 0), 0.5f);
 				MMVibrationManager.Haptic(HapticTypes.LightImpact);
@@ -889,8 +889,8 @@ public class Skate : MonoBehaviour
 			texts[1].text = string.Empty + (int)currentScore;
 			texts[2].text = string.Empty + (int)scoreRecord;
 			// Update has already raised the record to the current score, so equality means this
-			// run set or tied the best.
-			bool run = currentScore >= scoreRecord;
+			// run set or tied the best; a run without points sets none.
+			bool run = currentScore > 0 && currentScore >= scoreRecord;
 			texts[3].gameObject.SetActive(run);
 			if (run)
 				FacebookSdkManager.LogEvent("Best Score", scoreRecord, null);

@@ -202,12 +202,12 @@ public class SkatePlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes the goal from levelGoals while currentLevel is below the list's count. Past that the
+    /// Takes the goal from levelGoals while currentLevel is within the list's count. Past that the
     /// goal grows linearly, so level 12 needs 800 * 12 = 9600.
     /// </summary>
     private int getCurrentLevelGoal()
     {
-        if (currentLevel < levelGoals.Count)
+        if (currentLevel <= levelGoals.Count)
         {
             return levelGoals[currentLevel - 1];
         }
@@ -467,12 +467,11 @@ public class SkatePlayer : MonoBehaviour
         trickTextMesh.GetComponent<MeshRenderer>().material.DOFade(1f, 0.01f).OnComplete(() =>
         {
             trickTextMesh.transform.localScale = new Vector2(0.08f, 0.08f);
-            // The Color arguments are 0..1 floats, so 255 clamps to full red. Green marks held
-            // tricks.
-            trickTextMesh.GetComponent<MeshRenderer>().material.color = new Color(255, 0, 0, 255);
+            // The text starts red and blends to green; held tricks start green.
+            trickTextMesh.GetComponent<MeshRenderer>().material.color = new Color(1, 0, 0, 1);
             if (!incrementMultiplier)
             {
-                trickTextMesh.GetComponent<MeshRenderer>().material.color = new Color(0, 255, 0, 255);
+                trickTextMesh.GetComponent<MeshRenderer>().material.color = new Color(0, 1, 0, 1);
             }
 
             var fadeOutDelay = 0.5f;
@@ -483,7 +482,7 @@ public class SkatePlayer : MonoBehaviour
 
             // With fadeOutDelay 0.5 and a trick delay under 0.5 the duration is negative. Tricks
             // under 0.2 s use 0.1 instead.
-            trickTextMesh.GetComponent<MeshRenderer>().material.DOBlendableColor(new Color(0, 255, 0, 255), t.delay - fadeOutDelay)
+            trickTextMesh.GetComponent<MeshRenderer>().material.DOBlendableColor(new Color(0, 1, 0, 1), t.delay - fadeOutDelay)
                 .SetEase(Ease.Linear).SetDelay(fadeOutDelay - 0.1f).OnComplete(() =>
                 {
                     trickTextMesh.transform
@@ -553,7 +552,7 @@ public class SkatePlayer : MonoBehaviour
     /// </summary>
     void createCourse()
     {
-        if (currentLevel < levels.Count)
+        if (currentLevel <= levels.Count)
         {
             UnityEngine.Random.seed = levels[currentLevel - 1];
         }

@@ -171,8 +171,8 @@ public class Tutorial : MonoBehaviour
 
     /// <summary>
     /// Moves right 450 over 0.8 s, then up 70 and right 50 over 0.33 s, then left 500 and up 20
-    /// from 1.11 s. After a 2 s pause it resets to the start and repeats. SetUpdate(true) keeps it
-    /// running while timeScale is paused.
+    /// from 1.11 s. After a 2 s pause it resets to the start and repeats while the hint is shown.
+    /// SetUpdate(true) keeps it running while timeScale is paused.
     /// </summary>
     private static void anim(Transform hand)
     {
@@ -186,7 +186,8 @@ public class Tutorial : MonoBehaviour
             DOVirtual.DelayedCall(2f, () =>
             {
                 hand.transform.position = initPos;
-                anim(hand);
+                if (hand.gameObject.activeInHierarchy)
+                    anim(hand);
             }, true);
         });
     }
@@ -206,7 +207,7 @@ public class Tutorial : MonoBehaviour
 	    {
 	        Tutorial.onTutorialDismissed = onTutorialDismissed;
 	    }
-        doManualHandAnim();
+        doManualHandAnim(instance.firstJump);
 	}
 
     public static void showSecondJump(Action onTutorialDismissed = null)
@@ -220,19 +221,23 @@ public class Tutorial : MonoBehaviour
 			Tutorial.onTutorialDismissed = onTutorialDismissed;
 		}
 
-	    doManualHandAnim();
+	    doManualHandAnim(instance.secondJump);
     }
 
     /// <summary>
-    /// Also used by the second hint, but it always animates child 0 of firstJump; it shrinks from
-    /// 10.1 to 5 after 1 s, then restarts 2 s later.
+    /// Animates child 0 of the first or the second hint; it shrinks from 10.1 to 5 after 1 s, then
+    /// restarts 2 s later while the hint is shown.
     /// </summary>
-    private static void doManualHandAnim()
+    private static void doManualHandAnim(GameObject hint)
     {
-        instance.firstJump.transform.GetChild(0).transform.localScale = new Vector2(10.1f, 10.1f);
-        instance.firstJump.transform.GetChild(0).transform.DOScale(new Vector2(5f, 5f), 0.41f).SetUpdate(true).SetDelay(1f).OnComplete(() =>
+        hint.transform.GetChild(0).transform.localScale = new Vector2(10.1f, 10.1f);
+        hint.transform.GetChild(0).transform.DOScale(new Vector2(5f, 5f), 0.41f).SetUpdate(true).SetDelay(1f).OnComplete(() =>
         {
-            DOVirtual.DelayedCall(2f, doManualHandAnim, true);
+            DOVirtual.DelayedCall(2f, () =>
+            {
+                if (hint.activeInHierarchy)
+                    doManualHandAnim(hint);
+            }, true);
 
         });
 

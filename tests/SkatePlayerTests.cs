@@ -259,11 +259,11 @@ public class SkatePlayerTests : GameTest
     public void PastTheListTheGoalGrowsWithTheLevelAndTheFourthBackgroundHidesTheBuildings()
     {
         StartCourse(level: 4);
-        Assert.Equal("Goal: 3200", Text("LevelGoal"));
+        Assert.Equal("Goal: 200", Text("LevelGoal"));
         Assert.Equal("Night", Find("Background").GetComponent<SpriteRenderer>().sprite.name);
         Assert.False(Shown("Buildings"));
-        StartCourse(level: 3);
-        Assert.Equal("Goal: 150", Text("LevelGoal"));
+        StartCourse(level: 5);
+        Assert.Equal("Goal: 4000", Text("LevelGoal"));
         Assert.True(Shown("Buildings"));
     }
 }
