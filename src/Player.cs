@@ -170,8 +170,7 @@ public class Player : MonoBehaviour
         // The player starts at 280 degrees with no gravity, so the opening swim follows the
         // velocity set while in the water.
         rb.rotation = 280f;
-        Transform tr = transform.GetChild(3);
-        character = (tr).gameObject;
+        character = transform.GetChild(3).gameObject;
     }
 
     // Update is called once per frame
@@ -504,11 +503,11 @@ public class Player : MonoBehaviour
 
         textfield.GetComponent<Text>().DOFade(1, .4f).OnComplete(delegate
         {
-            ((RectTransform) textfield.GetComponent<RectTransform>())
+            textfield.GetComponent<RectTransform>()
                 .DOMove(new Vector2(currentSpeedText.transform.position.x, currentSpeedText.transform.position.y),
                     0.5f)
                 .SetDelay(1);
-            ((RectTransform) textfield.GetComponent<RectTransform>())
+            textfield.GetComponent<RectTransform>()
                 .DOScale(new Vector3(), .6f)
                 .SetDelay(1)
                 .OnComplete(delegate
@@ -627,9 +626,8 @@ public class Player : MonoBehaviour
 
     public Quaternion getInAngle()
     {
-        Quaternion outAngle2InverseX = new Quaternion(transform.localRotation.x, -transform.localRotation.y,
+        return new Quaternion(transform.localRotation.x, -transform.localRotation.y,
             -transform.localRotation.z, transform.localRotation.w);
-        return outAngle2InverseX;
     }
 
     void OnCollisionEnter2D(Collision2D col)
