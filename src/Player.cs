@@ -107,9 +107,9 @@ public class Player : MonoBehaviour
     public float multipleSpinsDecreaseRatio = .1f;
 
     private float acc;
-    private bool outOutWater;
+    private bool outOfWater;
     [HideInInspector] public float outAngle;
-    private Quaternion outAngle2;
+    private Quaternion outRotation;
     private int lastSpins;
     private bool playedHighscoreSound;
     private bool isLeft = true;
@@ -237,7 +237,7 @@ public class Player : MonoBehaviour
             rb.gravityScale = airGravity;
             rb.drag = 0;
 
-            if (!outOutWater)
+            if (!outOfWater)
             {
                 if (firstDive)
                 {
@@ -249,7 +249,7 @@ public class Player : MonoBehaviour
                 }
 
                 firstDive = false;
-                outAngle2 = transform.localRotation;
+                outRotation = transform.localRotation;
                 lastRotation = rb.rotation;
                 // Seeding the spin counter with twice the exit angle credits the tilt already held
                 // on leaving the water, so at the default 80 degrees the counter starts at 160 and
@@ -274,21 +274,20 @@ public class Player : MonoBehaviour
                 lastSpins = rotations;
             }
 
-            outOutWater = true;
+            outOfWater = true;
         }
         else
         {
-            // outOutWater is still true on the first frame back below the surface, so this block
+            // outOfWater is still true on the first frame back below the surface, so this block
             // runs once per landing before the flag is cleared below.
-            if (outOutWater)
+            if (outOfWater)
             {
                 autoSpinRightAngle = false;
                 if (gameStarted)
                 {
-                    // This local hides the gameEnded field, so the early return here does not end
-                    // the game on its own.
-                    bool gameEnded = checkAngle();
-                    if (gameEnded)
+                    // A bad entry angle returns early here; it does not end the game on its own.
+                    bool badAngle = checkAngle();
+                    if (badAngle)
                     {
                         return;
                     }
@@ -343,7 +342,7 @@ public class Player : MonoBehaviour
                 lastJumpMaxHeigth = 0;
             }
 
-            outOutWater = false;
+            outOfWater = false;
             rb.gravityScale = 0;
             rb.drag = 1f;
             // In water the velocity is set again every frame from the current heading, so physics
@@ -374,7 +373,7 @@ public class Player : MonoBehaviour
         if (autoWater)
         {
             Debug.Log("0");
-            if (outOutWater)
+            if (outOfWater)
             {
                 Debug.Log("1");
                 if (autoSpin)
@@ -550,7 +549,7 @@ public class Player : MonoBehaviour
 
     void updateDebugData()
     {
-        Quaternion outAngle2InverseX = new Quaternion(outAngle2.x, -outAngle2.y, -outAngle2.z, outAngle2.w);
+        Quaternion outRotationInverseX = new Quaternion(outRotation.x, -outRotation.y, -outRotation.z, outRotation.w);
         if (transform.position.y > maxHeigth)
         {
             maxHeigth = transform.position.y;
@@ -573,7 +572,7 @@ public class Player : MonoBehaviour
 
         debugData.GetComponent<Text>().text = "Speed: " + speed +
                                               "\nIn Angle: " +
-                                              outAngle2InverseX.eulerAngles.z.ToString("F") +
+                                              outRotationInverseX.eulerAngles.z.ToString("F") +
                                               "\nAcc Bonus: " +
                                               acc +
                                               "\nCur Height: " +
