@@ -114,8 +114,8 @@ public class Skate : MonoBehaviour
 		if (resetSaveData)
 			PlayerPrefs.DeleteAll();
 		// The floor for "in air" sits halfpipeHeightOffset below the start position. For example,
-		// a start y of 3.15 with an offset of 0.5 gives 2.65. Line 440 puts the rider back at
-		// floor + offset, which is the start height.
+		// a start y of 3.15 with an offset of 0.5 gives 2.65. The first tap in Update puts the
+		// rider back at floor + offset, which is the start height.
 		halfpipeHeight = transform.position.y - halfpipeHeightOffset;
 		needtoShowTutorial = PlayerPrefs.GetInt("needToShowTutorial", 0) == 0;
 		needtoShowSpecialTutorial = PlayerPrefs.GetInt("needToShowSpecialTutorial", 0) == 0;
@@ -187,7 +187,7 @@ public class Skate : MonoBehaviour
 			doubleTrick = true;
 		}
 		lastTrickTypes = t.trickType;
-		SoundMananger.instance.Play("Woosh", -1);
+		SoundMananger.instance.Play("Woosh");
 		float trickPoints = t.points;
 		string trickName = t.name;
 		if (doubleTrick)
@@ -304,21 +304,21 @@ public class Skate : MonoBehaviour
 		if (doubleTrick)
 		{
 			if (nextTime > trickDelay)
-				trickDelay = (int)(nextTime);
+				trickDelay = (int)nextTime;
 		}
 		else
-			trickDelay = (int)(nextTime);
+			trickDelay = (int)nextTime;
 		showTrickText(t, trickPoints);
 		DOVirtual.DelayedCall(t.delay, () =>
 		{
-			SoundMananger.instance.Play("TrickCompleted", -1);
+			SoundMananger.instance.Play("TrickCompleted");
 		});
 		// Any landing tap made before this trick is cancelled. A tap is accepted again only once
 		// landingTimeDelay drops below zero and trickDelay has run out.
 		landingTimeDelay = 0;
 	}
 
-	void doVarialFlip(Trick t, int v)
+	void doVarialFlip(Trick t, int rotation)
 	{
 		doAnimation(0.4f, "isKickflip");
 		doSkateFlipRotation(t, 360);
@@ -337,8 +337,7 @@ public class Skate : MonoBehaviour
 	{
 		addTrickonMap(trickName, tricksCount);
 		addTrickonMap(trickName, allTricks);
-		trickCombo = string.Empty;
-		trickCombo = fillStringWithTricks(trickCombo, tricksCount);
+		trickCombo = fillStringWithTricks(string.Empty, tricksCount);
 	}
 
 	string fillStringWithTricks(string trickString, Dictionary<string, int> tricksMap)
@@ -422,7 +421,7 @@ public class Skate : MonoBehaviour
 			if (rb.velocity.y < 0)
 			{
 				if (!playedHighscoreSound)
-					SoundMananger.instance.Play("Highscore", -1);
+					SoundMananger.instance.Play("Highscore");
 				madeNewHighscore = false;
 				playedHighscoreSound = true;
 			}
@@ -569,7 +568,7 @@ public class Skate : MonoBehaviour
 				transform.GetChild(2).GetChild(0).GetComponent<SpriteRenderer>().sprite = normalSprite;
 				if (!gameEnded)
 				{
-					halfPipeSound = SoundMananger.instance.Play("HalfPipe", -1);
+					halfPipeSound = SoundMananger.instance.Play("HalfPipe");
 				}
 				CheckLanding();
 				canShowlandingTutoAgain = true;
@@ -679,7 +678,7 @@ public class Skate : MonoBehaviour
 		specialBar.DOKill();
 		specialBar.color = Color.yellow;
 		specialBar.gameObject.transform.parent.parent.DOPunchScale(new Vector2(1.2f, 1.2f), 0.5f, 10, 1);
-		SoundMananger.instance.Play("Special", -1);
+		SoundMananger.instance.Play("Special");
 		specialBar.DOFillAmount(0f, 0.5f);
 		List<Trick> specialTricks = TrickManager.instance.getSpecialTricks();
 		Trick t = specialTricks[specialType];
@@ -808,7 +807,7 @@ public class Skate : MonoBehaviour
 			showTrickFeedback("Perfect Landing", trickText, Color.green);
 			trickComboText.GetComponent<Text>().text += " + Perfect Landing";
 			extraPoints = 2;
-			SoundMananger.instance.Play("PerfectLanding", -1);
+			SoundMananger.instance.Play("PerfectLanding");
 			MMVibrationManager.Haptic(HapticTypes.HeavyImpact);
 			if (!Tutorial.isInTutorial)
 				specialPoints += 2;
@@ -816,7 +815,7 @@ public class Skate : MonoBehaviour
 		else
 		{
 			MMVibrationManager.Haptic(HapticTypes.LightImpact);
-			SoundMananger.instance.Play("RegularLanding", -1);
+			SoundMananger.instance.Play("RegularLanding");
 			if (!Tutorial.isInTutorial)
 				specialPoints++;
 		}
@@ -824,7 +823,7 @@ public class Skate : MonoBehaviour
 		{
 			specialBar.gameObject.transform.parent.parent.DOPunchScale(new Vector2(1.2f, 1.2f), 0.5f, 10, 1);
 			specialBar.DOColor(Color.white, 0.4f).SetLoops(-1, LoopType.Yoyo);
-			SoundMananger.instance.Play("Special", -1);
+			SoundMananger.instance.Play("Special");
 		}
 		// The bar's fill is the fraction of the ten points needed. For example, 7 points gives
 		// 0.7.
@@ -837,15 +836,15 @@ public class Skate : MonoBehaviour
 		if (multiplier <= 1)
 		{
 			if (trickComboText.GetComponent<Text>().text != string.Empty)
-				SoundMananger.instance.Play("SmallClaps", -1);
+				SoundMananger.instance.Play("SmallClaps");
 		}
 		else if (multiplier < 4)
 		{
-			SoundMananger.instance.Play("MediumClaps", -1);
+			SoundMananger.instance.Play("MediumClaps");
 		}
 		else
 		{
-			SoundMananger.instance.Play("BigClaps", -1);
+			SoundMananger.instance.Play("BigClaps");
 
 		}
 		// The combo state is cleared at once, so a trick right after the next launch opens a new
@@ -873,16 +872,16 @@ public class Skate : MonoBehaviour
 			OnComboDropped(trickComboText);
 			//do death
 			SwipeManager.OnSwipeDetected -= OnSwipeDetected;
-			SoundMananger.instance.Play("Cair", -1);
+			SoundMananger.instance.Play("Cair");
 			string[] ouchs = { "Ouch1", "Ouch2", "Ouch3", "Pain" };
-			SoundMananger.instance.Play("Death", -1);
+			SoundMananger.instance.Play("Death");
 			DOVirtual.DelayedCall(0.4f, () =>
 			{
 				SoundMananger.instance.Play(ouchs[UnityEngine.Random.Range(0, ouchs.Length)], UnityEngine.Random.Range(0.8f, 1.6f));
 			});
 			halfPipeSound.source.Stop();
 			gameEndedScreen.transform.GetChild(0).GetComponent<Image>().DOFade(.8f, 0.5f).SetDelay(2).OnStart(() => gameEndedScreen.SetActive(true));
-			FacebookSdkManager.LogEvent("Score", currentScore, null);
+			FacebookSdkManager.LogEvent("Score", currentScore);
 			// The end screen fills its Text components by index, so their child order must stay
 			// fixed.
 			Text[] texts = gameEndedScreen.GetComponentsInChildren<Text>();
@@ -890,18 +889,17 @@ public class Skate : MonoBehaviour
 			texts[2].text = string.Empty + (int)scoreRecord;
 			// Update has already raised the record to the current score, so equality means this
 			// run set or tied the best; a run without points sets none.
-			bool run = currentScore > 0 && currentScore >= scoreRecord;
-			texts[3].gameObject.SetActive(run);
-			if (run)
-				FacebookSdkManager.LogEvent("Best Score", scoreRecord, null);
+			bool hasMadeNewRecord = currentScore > 0 && currentScore >= scoreRecord;
+			texts[3].gameObject.SetActive(hasMadeNewRecord);
+			if (hasMadeNewRecord)
+				FacebookSdkManager.LogEvent("Best Score", scoreRecord);
 			texts[5].text = string.Empty + (int)maxHeigth;
 			texts[7].text = string.Empty + getTotalSpeed();
-			string tricksCount = string.Empty;		
-			tricksCount = fillStringWithTricks(tricksCount, allTricks);
+			string allTricksText = fillStringWithTricks(string.Empty, allTricks);
 			if (totalPerfectLandings > 0)
-				tricksCount += " + Perfect Landing x " + totalPerfectLandings;
-			texts[8].text = tricksCount;
-			confetti.SetActive(run);
+				allTricksText += " + Perfect Landing x " + totalPerfectLandings;
+			texts[8].text = allTricksText;
+			confetti.SetActive(hasMadeNewRecord);
 			gameEnded = true;
 			// The rider is detached and simulated to fall on its own while the board keeps moving.
 			character.transform.parent = null;
@@ -957,7 +955,7 @@ public class Skate : MonoBehaviour
 	{
 		Vector3 initPos = textfield.transform.position;
 		textfield.SetActive(true);
-		textfield.GetComponent<Text>().color = (color);
+		textfield.GetComponent<Text>().color = color;
 		textfield.GetComponent<Text>().DOFade(0, 0);
 		textfield.GetComponent<Text>().text = text;
 		textfield.GetComponent<Text>().DOFade(1, 0.4f).OnComplete(() =>
@@ -1011,14 +1009,14 @@ public class Skate : MonoBehaviour
 		textfield.transform.position = trickComboTextDefaultPos;
 		textfield.transform.localScale = new Vector2(1, 1);
 		textfield.SetActive(true);
-		textfield.GetComponent<Text>().color = (color);
+		textfield.GetComponent<Text>().color = color;
 		textfield.GetComponent<Text>().text = text;
 		textfield.transform.DOPunchScale(new Vector2(1.05f, 1.05f), 0.45f, 10, 1);
 	}
 
 	void OnComboDropped(GameObject textfield)
 	{
-		textfield.GetComponent<Text>().color = (Color.red);
+		textfield.GetComponent<Text>().color = Color.red;
 		textfield.transform.DOScale(new Vector2(0, 0), 0.45f);
 	}
 
@@ -1030,6 +1028,6 @@ public class Skate : MonoBehaviour
 
 	void flipSprite()
 	{
-		transform.transform.localScale = new Vector3(-transform.localScale.x, transform.localScale.y, transform.localScale.z);
+		transform.localScale = new Vector3(-transform.localScale.x, transform.localScale.y, transform.localScale.z);
 	}
 }
