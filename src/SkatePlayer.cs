@@ -270,9 +270,8 @@ public class SkatePlayer : MonoBehaviour
     {
         addTrickonMap(trickName, tricksCount);
         addTrickonMap(trickName, allTricks);
-        trickCombo = string.Empty;
         // Rebuilds the combo text from scratch, for example "Kickflip x 2 + Grind".
-        trickCombo = fillStringWithTricks(trickCombo, tricksCount);
+        trickCombo = fillStringWithTricks(string.Empty, tricksCount);
     }
 
     private void addTrickonMap(string trickName, Dictionary<string, object> tricksMap)
@@ -419,8 +418,7 @@ public class SkatePlayer : MonoBehaviour
 
         // Converts seconds into frames at 60 per frame tick: a 0.5 s trick blocks new tricks for
         // 30 frames. Landing or grinding while this count is positive kills the player.
-        var delayTricks = (int)((t.delay) * 60);
-        trickDelay = delayTricks;
+        trickDelay = (int)(t.delay * 60);
         showTrickText(t, trickPoints, incrementMultiplier);
         // Points for timed tricks are added only when the animation finishes. Instant or held
         // tricks score right away, once for every frame they are held.
@@ -445,8 +443,8 @@ public class SkatePlayer : MonoBehaviour
         trickTextMesh.text = t.name;
         // Kills earlier tweens on the text so a fast trick chain does not leave old fades or
         // scales running.
-        trickTextMesh.transform.DOKill(false);
-        trickTextMesh.GetComponent<MeshRenderer>().material.DOKill(false);
+        trickTextMesh.transform.DOKill();
+        trickTextMesh.GetComponent<MeshRenderer>().material.DOKill();
         trickComboPoints += trickPoints;
         if (incrementMultiplier)
         {
@@ -503,14 +501,14 @@ public class SkatePlayer : MonoBehaviour
     void showTrickFeedback2(string text, GameObject textfield, Color color)
     {
         comboPointsText.SetActive(true);
-        comboPointsText.transform.DOKill(false);
+        comboPointsText.transform.DOKill();
         // Resets position and scale, which OnComboEnded tweens toward the score, before the text
         // is shown again.
         comboPointsText.transform.position = comboPointsTextDefaultPos;
         comboPointsText.transform.localScale = new Vector2(1f, 1f);
         
         var pos = textfield.transform.position;
-        textfield.transform.DOKill(false);
+        textfield.transform.DOKill();
         textfield.transform.position = trickComboTextDefaultPos;
         textfield.transform.localScale = new Vector2(1f, 1f);
         textfield.SetActive(true);
@@ -519,10 +517,10 @@ public class SkatePlayer : MonoBehaviour
         textfield.transform.DOPunchScale(new Vector2(1.05f, 1.05f), 0.45f, 10, 1);
     }
 
-    void doVarialFlip(Trick t, int v)
+    void doVarialFlip(Trick t, int rotation)
     {
         doAnimation(0.4f, "isKickflip");
-        doSkateFlipRotation(t, v);
+        doSkateFlipRotation(t, rotation);
     }
 
     /// <summary>
@@ -594,10 +592,10 @@ public class SkatePlayer : MonoBehaviour
             return parts[testTrack];
         }
 
-        var numElements = UnityEngine.Random.Range(0, parts.Count);
-        if (currentLevel >= partsMinLevel[numElements])
+        var partIndex = UnityEngine.Random.Range(0, parts.Count);
+        if (currentLevel >= partsMinLevel[partIndex])
         {
-            return parts[numElements];
+            return parts[partIndex];
         }
 
         return getRandomPart();
@@ -680,7 +678,7 @@ public class SkatePlayer : MonoBehaviour
 
         // Fraction of the course covered, never below 0. It can pass 1 near the goal, and
         // Image.fillAmount clamps it.
-        progressionBar.fillAmount = Math.Max(0, ((this.transform.position.x + 5) / posXOffset));
+        progressionBar.fillAmount = Math.Max(0, (this.transform.position.x + 5) / posXOffset);
         var cursorTransform = progressionBar.transform.GetChild(0);
         // The cursor spans 244 units of the bar starting at 28, so at half way it sits at 28 + 122
         // = 150.
@@ -1005,7 +1003,7 @@ public class SkatePlayer : MonoBehaviour
         }
         
 
-        transform.DOKill(false);
+        transform.DOKill();
 
         var trickComboReal = trickComboPoints * multiplier;
         currentScore += trickComboReal;
@@ -1104,8 +1102,7 @@ public class SkatePlayer : MonoBehaviour
 
         FacebookSdkManager.LogEvent("Tricks", allTricks.Count, allTricks);
 
-        var trickComboFinal = string.Empty;
-        trickComboFinal = fillStringWithTricks(trickComboFinal, allTricks);
+        var trickComboFinal = fillStringWithTricks(string.Empty, allTricks);
         if (trickComboFinal != string.Empty)
         {
             texts[7].text = trickComboFinal;
