@@ -257,12 +257,12 @@ public class SkatePlayer : MonoBehaviour
         }
     }
 
-    private void changePlayerSprite(int idx)
+    private void changePlayerSprite(PlayerSprite sprite)
     {
         if (!gameEnded)
         {
             // Skips the change after the game ends so the fall or win pose is not overwritten.
-            this.transform.GetChild(2).GetChild(0).GetComponent<SpriteRenderer>().sprite = this.sprites[idx];
+            this.transform.GetChild(2).GetChild(0).GetComponent<SpriteRenderer>().sprite = this.sprites[(int)sprite];
         }
     }
 
@@ -755,24 +755,24 @@ public class SkatePlayer : MonoBehaviour
     {
         if (trickDelay > 0)
         {
-            changePlayerSprite(4);
+            changePlayerSprite(PlayerSprite.TRICK);
         }
         else if (isGrinding)
         {
-            changePlayerSprite(5);
+            changePlayerSprite(PlayerSprite.GRIND);
         } else if (isGrounded)
         {
             if (isDoingManual)
             {
-                changePlayerSprite(3);
+                changePlayerSprite(PlayerSprite.MANUAL);
             }
             else
             {
-                changePlayerSprite(1);
+                changePlayerSprite(PlayerSprite.READY);
             }
         } else if (Mathf.Abs(rb.velocity.y) > 0.1f)
         {
-            changePlayerSprite(2);
+            changePlayerSprite(PlayerSprite.JUMP);
         }
     }
 
