@@ -102,7 +102,7 @@ public class Tutorial : MonoBehaviour
             }
          }
 
-        if ((swiped && thirdJump.activeInHierarchy))
+        if (swiped && thirdJump.activeInHierarchy)
         {
             Time.timeScale = 1f;
             onTutorialDismissed();
@@ -150,7 +150,7 @@ public class Tutorial : MonoBehaviour
         Tutorial.onTutorialDismissed = onTutorialDismissed;
         if (!hasShowThirdJump)
         {
-            showThirdyJump();
+            showThirdJump();
         }
         else if (!hasShowFourthJump)
         {
@@ -255,7 +255,7 @@ public class Tutorial : MonoBehaviour
         {
             instance.fade.SetActive(true);
             instance.fade.GetComponent<SpriteRenderer>().DOFade(0.51f, 0.5f).SetUpdate(true);
-        }).SetUpdate((true));
+        }).SetUpdate(true);
     }
 
     internal void notifySwipedRight()
@@ -282,7 +282,7 @@ public class Tutorial : MonoBehaviour
 
     }
 
-    public static void showThirdyJump()
+    public static void showThirdJump()
     {
         hasShowThirdJump = true;
         firstAirTutorialShowed = true;
